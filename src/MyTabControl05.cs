@@ -163,6 +163,11 @@ namespace UR
             }
             else
             {
+                // This paint drew the headers still scrolled, so the reset is painted once more.
+                if (m_iStandardCardStartPoint != 5)
+                {
+                    this.Invalidate();
+                }
                 m_bScrollBtn = false;
                 m_iStandardCardStartPoint = 5;
                 m_iStartPos = 5;

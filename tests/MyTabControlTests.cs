@@ -266,12 +266,18 @@ namespace UR.Tests
                 Assert.InRange(nClicks, 2, 5);
                 Assert.Equal(0, tabs.SelectedIndex);
 
-                // Wide again: the arrows go and the headers are back at their home places on screen.
+                // Wide again: the arrows go, and the screen shows the headers back at their home places.
                 form.ClientSize = new Size(1000, 200);
                 tabs.Width = 1000;
                 Pump();
                 Assert.Equal(Size.Empty, pnlForward.Size);
                 Assert.Equal(Size.Empty, pnlBack.Size);
+                Bitmap bmpScreen = new Bitmap(tabs.Width, 1);
+                using (Graphics g = Graphics.FromImage(bmpScreen))
+                {
+                    g.CopyFromScreen(tabs.PointToScreen(Point.Empty), Point.Empty, bmpScreen.Size);
+                }
+                Assert.True(Same(bmpScreen.GetPixel(HeaderMiddle(tabs, 0), 0), Color.Green));
                 tabs.ClickAt(HeaderMiddle(tabs, 1), 10);
                 Assert.Equal(1, tabs.SelectedIndex);
             }
