@@ -79,6 +79,9 @@ namespace UR
 
         internal void DrawControl(Graphics g)
         {
+            // A page added as a control and then to TabPages as well keeps only its first entry.
+            HashSet<MyTabPage> setListed = new HashSet<MyTabPage>();
+            m_lTabPages.RemoveAll(page => !setListed.Add(page));
             // An empty control keeps -1; the first paint selects index 0 once pages exist, without
             // raising SelectedIndexChanged.
             if (m_lTabPages.Count > 0 && m_iSelectedIndex == -1)
@@ -114,7 +117,7 @@ namespace UR
             for (int i = 0; i < m_lTabPages.Count; i++)
             {
                 // Pages are re-positioned and re-parented on every paint, so a page added only to
-                // TabPages still becomes a child here and then goes through ControlAdded as well.
+                // TabPages still becomes a child here; ControlAdded then finds it listed already.
                 m_lTabPages[i].Location = new Point(5, m_iCardHeight + 8);
                 if (!this.Controls.Contains(m_lTabPages[i]))
                 {
@@ -405,7 +408,10 @@ namespace UR
             if (e.Control is MyTabPage)
             {
                 MyTabPage tabPage = (MyTabPage)e.Control;
-                m_lTabPages.Add((MyTabPage)e.Control);
+                if (!m_lTabPages.Contains(tabPage))
+                {
+                    m_lTabPages.Add((MyTabPage)e.Control);
+                }
                 this.Invalidate();
             }
         }

@@ -180,6 +180,24 @@ namespace UR.Tests
         }
 
         [Fact]
+        public void J2_PagesAddedThroughTabPagesGetOneHeaderEach()
+        {
+            TestTabControl tabs = Make(400, 0);
+            tabs.TabPages.Add(new MyTabPage("A") { Name = "a" });
+            tabs.TabPages.Add(new MyTabPage("B") { Name = "b" });
+            MyTabPage pageBoth = new MyTabPage("C");
+            tabs.Controls.Add(pageBoth);
+            tabs.TabPages.Add(pageBoth);
+            tabs.PaintToBitmap();
+
+            Assert.Equal(3, tabs.TabCount);
+            Assert.Same(tabs, tabs.TabPages[1].Parent);
+            Assert.True(Same(tabs.PaintToBitmap().GetPixel(HeaderLeft(tabs, 3) + 5, 10), SystemColors.Control));
+            tabs.ClickAt(HeaderMiddle(tabs, 1), 10);
+            Assert.Equal(1, tabs.SelectedIndex);
+        }
+
+        [Fact]
         public void J4_ClickOnAHeaderSelectsItsPageOnce()
         {
             TestTabControl tabs = Make(400, 3);
