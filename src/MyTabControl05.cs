@@ -149,8 +149,8 @@ namespace UR
                 // even when the selection was changed through SelectedIndex or SelectTab.
                 if (getTabPage(m_iSelectedIndex) != null) getTabPage(m_iSelectedIndex).BringToFront();
             }
-            // This sums the widths stored by the previous DrawTab pass, and stale entries for
-            // removed indexes are counted too, because the dictionary is never cleared.
+            // This sums the widths stored by the DrawTab calls above; ControlRemoved drops the
+            // last index's entry for each page removed, so only the pages left are counted.
             int nAreaWidth = 0;
             foreach (Rectangle item in m_dicIndexRectTabs.Values)
             {
@@ -422,6 +422,7 @@ namespace UR
             {
                 MyTabPage tabPage = (MyTabPage)e.Control;
                 m_lTabPages.Remove((MyTabPage)e.Control);
+                m_dicIndexRectTabs.Remove(m_lTabPages.Count);
                 this.Invalidate();
             }
         }

@@ -198,6 +198,29 @@ namespace UR.Tests
         }
 
         [Fact]
+        public void J3_RemovedPagesLeaveNoHeaderBehind()
+        {
+            TestTabControl tabs = Make(250, 6);
+            tabs.PaintToBitmap();
+            Panel pnlForward = tabs.Arrow(true);
+            Point ptArrow = new Point(pnlForward.Left + 2, pnlForward.Top + 2);
+            int xRemoved = HeaderMiddle(tabs, 4);
+            Assert.NotEqual(Size.Empty, pnlForward.Size);
+
+            for (int i = 5; i >= 3; i--)
+            {
+                tabs.Controls.Remove(tabs.TabPages[i]);
+            }
+            Bitmap bmp = tabs.PaintToBitmap();
+            Assert.Equal(3, tabs.TabCount);
+            Assert.Equal(Size.Empty, pnlForward.Size);
+            Assert.Equal(Size.Empty, tabs.Arrow(false).Size);
+            Assert.True(Same(bmp.GetPixel(ptArrow.X, ptArrow.Y), SystemColors.Control));
+            tabs.ClickAt(xRemoved, 10);
+            Assert.Equal(0, tabs.SelectedIndex);
+        }
+
+        [Fact]
         public void J4_ClickOnAHeaderSelectsItsPageOnce()
         {
             TestTabControl tabs = Make(400, 3);
