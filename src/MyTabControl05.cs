@@ -716,9 +716,9 @@ namespace UR
         public int SelectedIndex
         {
             get { return m_iSelectedIndex; }
-            // Setting this raises no event and does not repaint; the new page comes to the front
-            // only on the next paint.
-            set { m_iSelectedIndex = value; }
+            // Setting this raises no event; it repaints the control, and that paint brings the new
+            // page to the front.
+            set { m_iSelectedIndex = value; this.Invalidate(); }
         }
         public int TabCount
         {
@@ -736,8 +736,8 @@ namespace UR
         }
 
         /// <summary>
-        /// Names are compared with case-sensitive Equals; if no name matches, the selection stays
-        /// the same, and no event or repaint follows.
+        /// Names are compared with case-sensitive Equals; a match repaints the control, which brings
+        /// its page to the front, and raises no event. If no name matches, nothing changes.
         /// </summary>
         public void SelectTab(string sName)
         {
@@ -746,6 +746,7 @@ namespace UR
                 if (m_lTabPages[i].Name.Equals(sName))
                 {
                     m_iSelectedIndex = i;
+                    this.Invalidate();
                     return;
                 }
             }

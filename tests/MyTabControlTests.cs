@@ -325,6 +325,29 @@ namespace UR.Tests
         }
 
         [Fact]
+        public void J7_SelectingInCodeRepaintsTheControl()
+        {
+            TestTabControl tabs = Make(400, 4);
+            using (Form form = Show(tabs))
+            {
+                Assert.Equal(0, tabs.Controls.GetChildIndex(tabs.TabPages[0]));
+                tabs.SelectedIndex = 2;
+                Pump();
+                Assert.Equal(0, tabs.Controls.GetChildIndex(tabs.TabPages[2]));
+
+                tabs.SelectTab("p4");
+                Pump();
+                Assert.Equal(3, tabs.SelectedIndex);
+                Assert.Equal(0, tabs.Controls.GetChildIndex(tabs.TabPages[3]));
+
+                tabs.SelectTab("P1");
+                tabs.SelectTab("none");
+                Assert.Equal(3, tabs.SelectedIndex);
+                Assert.Equal(0, tabs.m_nChanged);
+            }
+        }
+
+        [Fact]
         public void J9_LookSettingsAreUsedByTheNextPaint()
         {
             TestTabControl tabs = Make(600, 2);
