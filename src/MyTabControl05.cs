@@ -388,9 +388,7 @@ namespace UR
 
         internal MyTabPage getTabPage(int iTabIndex)
         {
-            // Negative indexes pass this check, so callers must not pass values below -1; -1
-            // itself would fail in the list lookup.
-            if (iTabIndex < m_lTabPages.Count)
+            if (iTabIndex >= 0 && iTabIndex < m_lTabPages.Count)
             {
                 return m_lTabPages[iTabIndex];
             }

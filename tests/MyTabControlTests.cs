@@ -348,6 +348,17 @@ namespace UR.Tests
         }
 
         [Fact]
+        public void J8_SelectedTabIsNullUntilAPageIsSelected()
+        {
+            Assert.Null(new MyTabControl().SelectedTab);
+            TestTabControl tabs = Make(400, 2);
+            Assert.Equal(-1, tabs.SelectedIndex);
+            Assert.Null(tabs.SelectedTab);
+            tabs.PaintToBitmap();
+            Assert.Same(tabs.TabPages[0], tabs.SelectedTab);
+        }
+
+        [Fact]
         public void J9_LookSettingsAreUsedByTheNextPaint()
         {
             TestTabControl tabs = Make(600, 2);
