@@ -304,8 +304,13 @@ namespace UR.Tests
                     Pump();
                     nClicks++;
                 }
-                Assert.InRange(nClicks, 2, 5);
+                // Grey once the headers from the first visible one fit; a further click moves nothing.
+                Assert.Equal(Enumerable.Range(0, 6).First(k => tabs.TabPages.Skip(k).Sum(p => HeaderWidth(p, s_font)) < tabs.Width - 10), nClicks);
+                ClickArrow(tabs, true);
+                Pump();
                 Assert.Equal(0, tabs.SelectedIndex);
+                tabs.ClickAt(5 + HeaderWidth(tabs.TabPages[nClicks], s_font) / 2, 10);
+                Assert.Equal(nClicks, tabs.SelectedIndex);
 
                 // Wide again: the arrows go, and the screen shows the headers back at their home places.
                 form.ClientSize = new Size(1000, 200);
@@ -318,7 +323,7 @@ namespace UR.Tests
                 {
                     g.CopyFromScreen(tabs.PointToScreen(Point.Empty), Point.Empty, bmpScreen.Size);
                 }
-                Assert.True(Same(bmpScreen.GetPixel(HeaderMiddle(tabs, 0), 0), Color.Green));
+                Assert.True(Same(bmpScreen.GetPixel(HeaderMiddle(tabs, nClicks), 0), Color.Green));
                 tabs.ClickAt(HeaderMiddle(tabs, 1), 10);
                 Assert.Equal(1, tabs.SelectedIndex);
             }
