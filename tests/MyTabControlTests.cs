@@ -155,8 +155,8 @@ namespace UR.Tests
             TestTabControl tabs = Make(400, 3);
             MyTabPage page0 = tabs.TabPages[0];
             page0.IconImg = Icon(Color.Red);
-            page0.TabIndex = 7;
             int nControlTabIndex = ((Control)page0).TabIndex;
+            page0.TabIndex = 7;
 
             Bitmap bmp = tabs.PaintToBitmap();
             int nHeight = CardHeight(s_font);
