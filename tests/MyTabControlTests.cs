@@ -188,11 +188,11 @@ namespace UR.Tests
             MyTabPage pageBoth = new MyTabPage("C");
             tabs.Controls.Add(pageBoth);
             tabs.TabPages.Add(pageBoth);
-            tabs.PaintToBitmap();
+            Bitmap bmp = tabs.PaintToBitmap();
 
             Assert.Equal(3, tabs.TabCount);
             Assert.Same(tabs, tabs.TabPages[1].Parent);
-            Assert.True(Same(tabs.PaintToBitmap().GetPixel(HeaderLeft(tabs, 3) + 5, 10), SystemColors.Control));
+            Assert.True(Same(bmp.GetPixel(HeaderLeft(tabs, 3) + 5, 10), SystemColors.Control));
             tabs.ClickAt(HeaderMiddle(tabs, 1), 10);
             Assert.Equal(1, tabs.SelectedIndex);
         }
