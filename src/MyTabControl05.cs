@@ -130,6 +130,7 @@ namespace UR
             }
 
             g.Clip = rgnOld;
+            rgnOld.Dispose();
             // Two rectangles in the selected page's back colour cover the green border's inner
             // edge, so the selected page looks joined to its header.
             if (m_iSelectedIndex != -1 && getTabPage(m_iSelectedIndex) != null)
@@ -222,6 +223,7 @@ namespace UR
             {
                 if (m_dicIndexRectTabs[index].X == 5)
                 {
+                    brush.Dispose();
                     int nWidth = 0;
                     for (int i = index; i < m_dicIndexRectTabs.Count; i++)
                     {
@@ -256,12 +258,14 @@ namespace UR
             pts[0] = new Point(m_recRetreat.Right - 4, m_recRetreat.Top + 4);
             pts[1] = new Point(m_recRetreat.Left + 4, m_recRetreat.Top + nButtonWidth / 2);
             pts[2] = new Point(m_recRetreat.Right - 4, m_recRetreat.Top + nButtonWidth - 4);
-            g.DrawLines(new Pen(Color.White), pts);
+            pen = new Pen(Color.White);
+            g.DrawLines(pen, pts);
 
             pts[0] = new Point(m_recForward.Left + 4, m_recForward.Top + 4);
             pts[1] = new Point(m_recForward.Right - 4, m_recForward.Top + nButtonWidth / 2);
             pts[2] = new Point(m_recForward.Left + 4, m_recForward.Top + nButtonWidth - 4);
-            g.DrawLines(new Pen(Color.White), pts);
+            g.DrawLines(pen, pts);
+            pen.Dispose();
         }
 
         internal void DrawTab(Graphics g, MyTabPage tabPage, int nIndex)
@@ -343,6 +347,7 @@ namespace UR
             myPoints[4] = new Point(recBounds.Right, recBounds.Top);
             myPoints[5] = new Point(recBounds.Right - _CardsGap / 2 - 1, recBounds.Top);
             g.FillClosedCurve(brush, myPoints);
+            brush.Dispose();
 
 
             myPoints = new Point[8];
@@ -355,13 +360,16 @@ namespace UR
             myPoints[6] = new Point(recBounds.Right - _CardsGap / 2, recBounds.Bottom - _CardsGap / 2);
             myPoints[7] = new Point(recBounds.Right, recBounds.Bottom);
 
+            Pen penBorder;
             if (bHovered)
-                g.DrawLines(new Pen(_BorderHoverColor), myPoints);
+                penBorder = new Pen(_BorderHoverColor);
             else
                 if (bSelected)
-                    g.DrawLines(new Pen(_BorderActiveColor), myPoints);
+                    penBorder = new Pen(_BorderActiveColor);
                 else
-                    g.DrawLines(new Pen(_BorderDeactiveColor), myPoints);
+                    penBorder = new Pen(_BorderDeactiveColor);
+            g.DrawLines(penBorder, myPoints);
+            penBorder.Dispose();
             // A line in the lower gradient colour hides the header's bottom edge, so the selected
             // header opens into the page below.
             if (bSelected)
@@ -384,6 +392,8 @@ namespace UR
             strFormat.LineAlignment = StringAlignment.Center;
             brush = new SolidBrush(tabPage.ForeColor);
             g.DrawString(tabPage.Text, m_fontCard, brush, recStringBounds, strFormat);
+            brush.Dispose();
+            strFormat.Dispose();
         }
 
         internal MyTabPage getTabPage(int iTabIndex)
