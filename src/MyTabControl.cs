@@ -136,8 +136,7 @@ namespace UR
             if (m_iSelectedIndex != -1 && getTabPage(m_iSelectedIndex) != null)
             {
                 MyTabPage objTab = getTabPage(m_iSelectedIndex);
-                Color backColor = objTab.BackColor;
-                pen = new Pen(backColor);
+                pen = new Pen(objTab.BackColor);
                 recPageArea.Offset(1, 1);
                 recPageArea.Width = recPageArea.Width - 2;
                 recPageArea.Height = recPageArea.Height - 2;
@@ -148,7 +147,7 @@ namespace UR
                 pen.Dispose();
                 // BringToFront runs on every paint, which keeps the selected page above the others
                 // even when the selection was changed through SelectedIndex or SelectTab.
-                if (getTabPage(m_iSelectedIndex) != null) getTabPage(m_iSelectedIndex).BringToFront();
+                objTab.BringToFront();
             }
             // This sums the widths stored by the DrawTab calls above; ControlRemoved drops the
             // last index's entry for each page removed, so only the pages left are counted.
@@ -282,7 +281,7 @@ namespace UR
             int nIconWidth = 8;
             int nIconAndTextGap = 2;
             Image imgIcon = tabPage.IconImg;
-            float nIconTotalWidth = 0;
+            int nIconTotalWidth = 0;
             if (imgIcon != null)
             {
                 // With an icon, the header gains an 8 pixel left margin, the icon width and a 2
@@ -291,7 +290,7 @@ namespace UR
                 recStringBounds.X += nIconTotalWidth;
             }
 
-            recBounds.Width = (int)(recStringBounds.Width) + (int)(nIconTotalWidth) + 10;
+            recBounds.Width = (int)(recStringBounds.Width) + nIconTotalWidth + 10;
             recBounds.Height = m_iCardHeight + 5;
             // Remove followed by Add replaces the stored rectangle so each index keeps exactly one
             // entry.
@@ -329,7 +328,6 @@ namespace UR
             brush.Dispose();
             // The gap corners on each side are filled in the control colour to give the header
             // slanted edges; _CardsGap / 2 is the slant size, 4 with the default of 8.
-            int nTanHalfLen = _CardsGap / 2;
             brush = new SolidBrush(SystemColors.Control);
 
             Point[] myPoints = new Point[6];
@@ -418,7 +416,7 @@ namespace UR
                 MyTabPage tabPage = (MyTabPage)e.Control;
                 if (!m_lTabPages.Contains(tabPage))
                 {
-                    m_lTabPages.Add((MyTabPage)e.Control);
+                    m_lTabPages.Add(tabPage);
                 }
                 this.Invalidate();
             }
@@ -429,7 +427,7 @@ namespace UR
             if (e.Control is MyTabPage)
             {
                 MyTabPage tabPage = (MyTabPage)e.Control;
-                m_lTabPages.Remove((MyTabPage)e.Control);
+                m_lTabPages.Remove(tabPage);
                 m_dicIndexRectTabs.Remove(m_lTabPages.Count);
                 this.Invalidate();
             }
@@ -546,9 +544,8 @@ namespace UR
             if (getTabPage(m_iSelectedIndex) != null)
             {
                 getTabPage(m_iSelectedIndex).BringToFront();
-                EventArgs args = new EventArgs();
                 // The constructor subscribes a handler, so the event is never null here.
-                this.SelectedIndexChanged(this, args);
+                this.SelectedIndexChanged(this, new EventArgs());
             }
             this.Invalidate();
         }
