@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -314,15 +315,15 @@ namespace UR
             bool bHovered = (m_iHoveredIndex == nIndex);
             Brush brush;
             if (bSelected)
-                brush = new System.Drawing.Drawing2D.LinearGradientBrush(recBounds, _TabActiveBgColor1, _TabActiveBgColor2,
-                    System.Drawing.Drawing2D.LinearGradientMode.Vertical);
+                brush = new LinearGradientBrush(recBounds, _TabActiveBgColor1, _TabActiveBgColor2,
+                    LinearGradientMode.Vertical);
             else
                 if (bHovered)
-                    brush = new System.Drawing.Drawing2D.LinearGradientBrush(recBounds, _TabHoverBgColor1, _TabHoverBgColor2,
-                        System.Drawing.Drawing2D.LinearGradientMode.Vertical);
+                    brush = new LinearGradientBrush(recBounds, _TabHoverBgColor1, _TabHoverBgColor2,
+                        LinearGradientMode.Vertical);
                 else
-                    brush = new System.Drawing.Drawing2D.LinearGradientBrush(recBounds, _TabDeactiveBgColor1, _TabDeactiveBgColor2,
-                        System.Drawing.Drawing2D.LinearGradientMode.Vertical);
+                    brush = new LinearGradientBrush(recBounds, _TabDeactiveBgColor1, _TabDeactiveBgColor2,
+                        LinearGradientMode.Vertical);
 
             g.FillRectangle(brush, recBounds);
             brush.Dispose();
