@@ -26,7 +26,7 @@ namespace UR
         /// This hides Control.TabIndex with a separate stored value, so it does not change the
         /// keyboard tab order.
         /// </summary>
-        public int TabIndex
+        public new int TabIndex
         {
             get { return iTabIndex; }
             set { iTabIndex = value; }
