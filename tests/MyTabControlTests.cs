@@ -150,7 +150,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J1_PagesAddedAsControlsGetAHeaderEachWithTextAndIcon()
+        public void PagesAddedAsControlsGetAHeaderEachWithTextAndIcon()
         {
             TestTabControl tabs = Make(400, 3);
             MyTabPage page0 = tabs.TabPages[0];
@@ -180,7 +180,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J2_PagesAddedThroughTabPagesGetOneHeaderEach()
+        public void PagesAddedThroughTabPagesGetOneHeaderEach()
         {
             TestTabControl tabs = Make(400, 0);
             tabs.TabPages.Add(new MyTabPage("A") { Name = "a" });
@@ -198,7 +198,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J3_RemovedPagesLeaveNoHeaderBehind()
+        public void RemovedPagesLeaveNoHeaderBehind()
         {
             TestTabControl tabs = Make(250, 6);
             tabs.PaintToBitmap();
@@ -221,7 +221,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J4_ClickOnAHeaderSelectsItsPageOnce()
+        public void ClickOnAHeaderSelectsItsPageOnce()
         {
             TestTabControl tabs = Make(400, 3);
             tabs.PaintToBitmap();
@@ -241,7 +241,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J5_HoverHighlightsAHeaderUntilThePointerLeavesIt()
+        public void HoverHighlightsAHeaderUntilThePointerLeavesIt()
         {
             TestTabControl tabs = Make(250, 6);
             tabs.PaintToBitmap();
@@ -267,7 +267,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J6_ArrowsScrollTheHeadersWhileTheyOverflow()
+        public void ArrowsScrollTheHeadersWhileTheyOverflow()
         {
             TestTabControl tabs = Make(250, 6);
             using (Form form = Show(tabs))
@@ -330,7 +330,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J7_SelectingInCodeRepaintsTheControl()
+        public void SelectingInCodeRepaintsTheControl()
         {
             TestTabControl tabs = Make(400, 4);
             using (Form form = Show(tabs))
@@ -353,7 +353,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J8_SelectedTabIsNullUntilAPageIsSelected()
+        public void SelectedTabIsNullUntilAPageIsSelected()
         {
             Assert.Null(new MyTabControl().SelectedTab);
             TestTabControl tabs = Make(400, 2);
@@ -364,7 +364,7 @@ namespace UR.Tests
         }
 
         [Fact]
-        public void J9_LookSettingsAreUsedByTheNextPaint()
+        public void LookSettingsAreUsedByTheNextPaint()
         {
             TestTabControl tabs = Make(600, 2);
             Font font = new Font(FontFamily.GenericSansSerif, 20);
