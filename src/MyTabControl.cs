@@ -279,7 +279,7 @@ namespace UR
             recStringBounds.Width = g.MeasureString(tabPage.Text, m_fontCard).Width;
             recStringBounds.Height = g.MeasureString(tabPage.Text, m_fontCard).Height + 10;
 
-            int nIconWidth = 8;
+            int nIconLeftMargin = 8;
             int nIconAndTextGap = 2;
             Image imgIcon = tabPage.IconImg;
             int nIconTotalWidth = 0;
@@ -287,7 +287,7 @@ namespace UR
             {
                 // With an icon, the header gains an 8 pixel left margin, the icon width and a 2
                 // pixel gap before the text; for a 16 pixel icon, 26 pixels are added.
-                nIconTotalWidth = nIconWidth + imgIcon.Width + nIconAndTextGap;
+                nIconTotalWidth = nIconLeftMargin + imgIcon.Width + nIconAndTextGap;
                 recStringBounds.X += nIconTotalWidth;
             }
 
@@ -380,7 +380,7 @@ namespace UR
 
             if (imgIcon != null)
             {
-                Rectangle recImg = new Rectangle(recBounds.X + nIconWidth, recBounds.Y + 1, imgIcon.Width, imgIcon.Height);
+                Rectangle recImg = new Rectangle(recBounds.X + nIconLeftMargin, recBounds.Y + 1, imgIcon.Width, imgIcon.Height);
                 // The icon is centred vertically in the header, shifted up by 1 pixel.
                 recImg.Y += (recBounds.Height - imgIcon.Height) / 2 - 1;
                 g.DrawImage(imgIcon, recImg);
